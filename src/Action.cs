@@ -1,0 +1,9 @@
+/// <summary>
+/// What an attack does to its targets; GameBattle.Actions applies each.
+/// </summary>
+public enum Action
+{
+    Damage,
+    Luck,
+    Health
+}
