@@ -222,6 +222,10 @@ public class GameBattle : MonoBehaviour
             }
             else if (source.Action == global::Action.Health)
             {
+                // Recounted first, so that a group heal caps each card against what the cards before it
+                // already gained.
+                PrintMajorHP();
+
                 // The reference check tells which side's HP budget caps the heal. For example, max
                 // 40, current 35 and Value 8 gives a heal of 5.
                 if (currentTarget == userCards)

@@ -102,7 +102,10 @@ namespace UnityEngine
                 return type.GetGenericTypeDefinition() == typeof(List<>) && Serialized(type.GetGenericArguments()[0]);
             }
 
+            // Unity serializes what is [Serializable], as the runtime marks it, and references to its objects.
+#pragma warning disable SYSLIB0050
             return type.IsSerializable || typeof(Object).IsAssignableFrom(type);
+#pragma warning restore SYSLIB0050
         }
 
         private static object Copy(object value, Dictionary<Object, Object> clones)
