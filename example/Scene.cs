@@ -176,13 +176,13 @@ public static class Scene
     public static List<string> Click(string path)
     {
         Button button = Find(path)?.GetComponent<Button>();
-        var before = Show();
 
         if (button == null)
         {
             return new List<string> { "no button at " + path };
         }
 
+        var before = Show();
         if (!button.Click())
         {
             return new List<string> { path + ": nothing happens, the button is off or inactive" };
