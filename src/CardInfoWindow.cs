@@ -36,5 +36,13 @@ public class CardInfoWindow : MonoBehaviour
             luckAttack[i].text = card.attacks[i].AttackLuck.ToString(); 
             descriptionAttack[i].text =card.attacks[i].AttackDescription;
         }
+
+        // Rows beyond the card's attacks are emptied, so that they show no other card's attack.
+        for (int i = card.attacks.Length; i < nameAttack.Length; i++)
+        {
+            nameAttack[i].text = "";
+            luckAttack[i].text = "";
+            descriptionAttack[i].text = "";
+        }
     }
 }

@@ -255,7 +255,8 @@ public class GameBattle : MonoBehaviour
     
     /// <summary>
     /// isUser decides the point of view: for the enemy, Enemy targets mean the user's cards. Only
-    /// the user path clears click listeners.
+    /// the user path clears click listeners, on both sides, so that no card keeps the targets of an
+    /// earlier attack.
     /// </summary>
     private void CurrentTarget(CardAttack source, bool isUser)
     {
@@ -263,11 +264,13 @@ public class GameBattle : MonoBehaviour
         {
             if (source.Target == Target.Ally || source.Target == Target.AllAllies)
             {
+                ClearListeners(enemyCards);
                 ClearListeners(userCards);
                 currentTarget = userCards;
             }
             else
             {
+                PurposeAttacks();
                 ClearListeners(enemyCards);
                 currentTarget = enemyCards;
             }
@@ -504,12 +507,15 @@ public class GameBattle : MonoBehaviour
             userCards[cardIndexForLambda].GetComponent<Button>().onClick.AddListener(() =>
             {
                 AttackPanel();
+                ClearListeners(enemyCards);
 
                 selectedCardID = (sbyte)cardIndexForLambda;
 
                 for (int j = 0; j < attacks.Count; j++)
                 {
-                    // Attack slots beyond the card's attack count keep their previous attack.
+                    // Attack slots beyond the card's attack count are hidden, so that they offer no
+                    // other card's attack.
+                    attacks[j].SetActive(j < userCards[cardIndexForLambda].GetComponent<CardCreate>().attacks.Length);
                     if (j < userCards[cardIndexForLambda].GetComponent<CardCreate>().attacks.Length)
                     {
                         attacks[j].GetComponent<CardCreateAttack>().attack = userCards[cardIndexForLambda].GetComponent<CardCreate>().attacks[j];

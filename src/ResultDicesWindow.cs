@@ -22,7 +22,8 @@ public class ResultDicesWindow : MonoBehaviour
             textResult.color = Color.red;
         }
 
-        // Each call starts its own hide timer, so an earlier timer can hide a newer result early.
+        // An earlier hide timer is stopped, so that it does not hide the newer result early.
+        StopAllCoroutines();
         StartCoroutine(Delay());
     }
 

@@ -234,9 +234,17 @@ namespace UnityEngine
         /// </summary>
         public Coroutine StartCoroutine(IEnumerator routine)
         {
-            var coroutine = new Coroutine(routine);
+            var coroutine = new Coroutine(routine, this);
             coroutine.Resume();
             return coroutine;
+        }
+
+        /// <summary>
+        /// Stops the coroutines started on this behaviour that wait on the clock.
+        /// </summary>
+        public void StopAllCoroutines()
+        {
+            Coroutine.waiting.RemoveAll(entry => entry.coroutine.owner == this);
         }
     }
 
@@ -245,12 +253,14 @@ namespace UnityEngine
         internal static readonly List<(float time, Coroutine coroutine)> waiting = new List<(float, Coroutine)>();
 
         private readonly IEnumerator routine;
+        internal readonly MonoBehaviour owner;
         private Coroutine waiter;
         private bool done;
 
-        internal Coroutine(IEnumerator routine)
+        internal Coroutine(IEnumerator routine, MonoBehaviour owner)
         {
             this.routine = routine;
+            this.owner = owner;
         }
 
         internal void Resume()

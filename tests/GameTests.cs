@@ -97,14 +97,22 @@ public class GameTests
     [Fact]
     public void ClickingOwnCardOpensItsAttacks()
     {
+        CardCreate knight = Get<CardCreate>("Choice/Common/Knight");
+        knight.attacks = knight.attacks.Take(2).ToArray();
         Battle(6, 1, 5, "Knight", "Archer");
 
+        Click("Battle/User/Knight(Clone)");
         Click("Battle/User/Archer(Clone)");
 
         Assert.True(Scene.Find("Battle/Attacks").activeSelf);
         Assert.Equal("Arrow", Text("Battle/Attacks/Attack1/Name"));
         Assert.Equal("2 damage to every enemy.", Text("Battle/Attacks/Attack2/Description"));
         Assert.Equal("8", Text("Battle/Attacks/Attack3/Luck"));
+
+        // A card with fewer attacks leaves no slot with the other card's attack.
+        Click("Battle/User/Knight(Clone)");
+        Assert.Equal("Rally", Text("Battle/Attacks/Attack2/Name"));
+        Assert.False(Scene.Find("Battle/Attacks/Attack3").activeSelf);
     }
 
     // 6. Single-target attack
@@ -122,6 +130,28 @@ public class GameTests
         Assert.Equal("HP: 1/25", Text("Battle/EnemyHP"));
         Assert.Equal("5", Text("Choice/Enemy/Mage/HP"));
         Assert.False(Scene.Find("Battle/Result/Text").activeSelf);
+    }
+
+    // 6. Single-target attack: choosing another card or attack drops the earlier attack's targets
+    [Fact]
+    public void OnlyTheLastChosenAttackTakesATarget()
+    {
+        Battle(6, 1, 5, "Knight", "Archer");
+
+        Attack("Knight", 1);
+        Click("Battle/User/Archer(Clone)");
+        Click("Battle/Enemy/Mage(Clone)");
+        Assert.Equal("5", Text("Battle/Enemy/Mage(Clone)/HP"));
+
+        Click("Battle/Attacks/Attack1");
+        Click("Battle/Attacks/Attack3");
+        Click("Battle/Enemy/Mage(Clone)");
+        Assert.Equal("5", Text("Battle/Enemy/Mage(Clone)/HP"));
+
+        Click("Battle/Attacks/Attack1");
+        Click("Battle/User/Knight(Clone)");
+        Assert.Equal("1", Text("Battle/User/Knight(Clone)/Luck"));
+        Assert.Equal("Slash", Text("Battle/Attacks/Attack1/Name"));
     }
 
     // 7. Group attack
@@ -194,6 +224,8 @@ public class GameTests
     [Fact]
     public void InfoShowsTheCardAndABattleCopyShowsItsOwnStats()
     {
+        CardCreate archer = Get<CardCreate>("Choice/Common/Archer");
+        archer.attacks = archer.attacks.Take(2).ToArray();
         Battle(6, 6, 5, "Knight");
         Attack("Knight", 2);
 
@@ -209,6 +241,11 @@ public class GameTests
         Click("Battle/User/Knight(Clone)/Info");
         Assert.Equal("5", Text("CardInfo/HP"));
         Assert.Equal("2", Text("CardInfo/Luck"));
+
+        // A card with fewer attacks leaves no row with the other card's attack.
+        Click("Choice/Common/Archer/Info");
+        Assert.Equal("Arrow", Text("CardInfo/Attack1/Name"));
+        Assert.Equal("", Text("CardInfo/Attack3/Name"));
     }
 
     // 11. Quit
