@@ -202,7 +202,7 @@ public class GameBattle : MonoBehaviour
                     target.GetComponent<CardCreate>().newCard.HP = 0;
                 }
             }
-            else if (source.Action == global::Action.Luck)
+            else if (source.Action == Action.Luck)
             {
                 if (target.GetComponent<CardCreate>().newCard.Luck + source.Value <= 5 && target.GetComponent<CardCreate>().newCard.Luck + source.Value >= -5)
                 {
@@ -220,7 +220,7 @@ public class GameBattle : MonoBehaviour
                     }
                 }
             }
-            else if (source.Action == global::Action.Health)
+            else if (source.Action == Action.Health)
             {
                 // Recounted first, so that a group heal caps each card against what the cards before it
                 // already gained.
@@ -398,7 +398,7 @@ public class GameBattle : MonoBehaviour
     private void CountScores()
     {
         scores += dices[idDices].DropDice();
-        dicePanel.PrintMajorText((byte)scores);
+        dicePanel.PrintMajorText(scores);
         idDices++;
     }
     
