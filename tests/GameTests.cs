@@ -11,7 +11,7 @@ using Xunit;
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 /// <summary>
-/// Plays the jobs through the scene that example/ builds, by its clicks. The enemy's budget is set
+/// Plays the game through the scene that example/ builds, by its clicks. The enemy's budget is set
 /// so that it can only take the Mage, and the dice are loaded, so that no outcome is left to chance.
 /// </summary>
 public class GameTests
@@ -21,7 +21,7 @@ public class GameTests
         Scene.Build();
     }
 
-    // 1. Open the card choice
+    // Open the card choice
     [Fact]
     public void PlayShowsEveryCardAndEmptyTotalsWithStartLocked()
     {
@@ -40,7 +40,7 @@ public class GameTests
         Assert.False(Get<Button>("Choice/Start").interactable);
     }
 
-    // 2. Pick and hand back cards
+    // Pick and hand back cards
     [Fact]
     public void PickedCardMovesTheEnemyAnswersAndAClickHandsItBack()
     {
@@ -59,7 +59,7 @@ public class GameTests
         Assert.False(Get<Button>("Choice/Start").interactable);
     }
 
-    // 3. Clear the boards
+    // Clear the boards
     [Fact]
     public void PlayAgainReturnsEveryPickedCard()
     {
@@ -73,7 +73,7 @@ public class GameTests
         Assert.Equal("HP: 0/5", Text("Choice/EnemyHP"));
     }
 
-    // 4. Start the battle
+    // Start the battle
     [Fact]
     public void StartPutsFullCopiesOnTheBattleTables()
     {
@@ -93,7 +93,7 @@ public class GameTests
         Assert.False(Scene.Find("Battle/Attacks").activeSelf);
     }
 
-    // 5. Choose a card's attack
+    // Choose a card's attack
     [Fact]
     public void ClickingOwnCardOpensItsAttacks()
     {
@@ -115,7 +115,7 @@ public class GameTests
         Assert.False(Scene.Find("Battle/Attacks/Attack3").activeSelf);
     }
 
-    // 6. Single-target attack
+    // Single-target attack
     [Fact]
     public void SingleAttackRollsShowsTheResultAndAppliesToTheTarget()
     {
@@ -132,7 +132,7 @@ public class GameTests
         Assert.False(Scene.Find("Battle/Result/Text").activeSelf);
     }
 
-    // 6. Single-target attack: choosing another card or attack drops the earlier attack's targets
+    // Single-target attack: choosing another card or attack drops the earlier attack's targets
     [Fact]
     public void OnlyTheLastChosenAttackTakesATarget()
     {
@@ -154,7 +154,7 @@ public class GameTests
         Assert.Equal("Slash", Text("Battle/Attacks/Attack1/Name"));
     }
 
-    // 7. Group attack
+    // Group attack
     [Fact]
     public void GroupAttackAppliesToEveryCardOfTheSide()
     {
@@ -166,7 +166,7 @@ public class GameTests
         Assert.Equal("3", Text("Battle/User/Archer(Clone)/Luck"));
     }
 
-    // 8. Enemy turn
+    // Enemy turn
     [Fact]
     public void EnemyPlaysAfterEachAttackAndTheTurnComesBack()
     {
@@ -183,7 +183,7 @@ public class GameTests
         Assert.True(Scene.Find("Battle/Attacks").activeSelf);
     }
 
-    // 9. Card death and end of game; Damage stops at 0 HP
+    // Card death and end of game; Damage stops at 0 HP
     [Fact]
     public void LastEnemyCardDyingWins()
     {
@@ -199,7 +199,7 @@ public class GameTests
         Assert.Equal("The enemy's cards are beaten.", Text("EndGame/Description"));
     }
 
-    // 9. Card death and end of game; a dead card is disabled and no longer a target
+    // Card death and end of game; a dead card is disabled and no longer a target
     [Fact]
     public void DeadCardLeavesPlayAndLosingAllIsDefeat()
     {
@@ -220,7 +220,7 @@ public class GameTests
         Assert.Equal("Your cards are beaten.", Text("EndGame/Description"));
     }
 
-    // 10. Card info
+    // Card info
     [Fact]
     public void InfoShowsTheCardAndABattleCopyShowsItsOwnStats()
     {
@@ -248,7 +248,7 @@ public class GameTests
         Assert.Equal("", Text("CardInfo/Attack3/Name"));
     }
 
-    // 11. Quit
+    // Quit
     [Fact]
     public void ExitQuits()
     {
